@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel;
+using Krs.Ats.IBNet;
+using System.Globalization;
+
+namespace IBosa
+{
+    class TagValueConverter : System.ComponentModel.TypeConverter
+    {
+        /// <summary>
+        /// Shows a TagValue as its Value text only.
+        /// </summary>
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destType)
+        {
+            if (destType == typeof(string) && value is TagValue)
+            {
+                TagValue ml = (TagValue)value;
+                return ml.Value;
+            }
+
+            return base.ConvertTo(context, culture, value, destType);
+        }
+    }
+}
