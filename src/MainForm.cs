@@ -223,7 +223,8 @@ namespace IBosa
                 case ReportCmd.PlaceOrder:
                     if (order != null)
                     {
-                        order.setStatus(OrderStatus.PendingSubmit, EvntType.Status, "Order is transmitted, waiting for confirmation");
+                        // TWS may answer before this runs; a status it already gave is not set back.
+                        order.setStatus(order.Status > OrderStatus.PendingSubmit ? order.Status : OrderStatus.PendingSubmit, EvntType.Status, "Order is transmitted, waiting for confirmation");
                         EventInfo error = new EventInfo(EvntType.Status, "Order genRefID=" + order.GenRefID + " is transmitted, waiting for confirmation"); lock (allMessages) allMessages.Insert(0, error); if (miscUtils != null) miscUtils.AddErrorMessage(0, 0, error);
                     }
                     break;
@@ -278,7 +279,7 @@ namespace IBosa
                 // Table columns are taken from the designer grid's DataPropertyName values.
                 // AddOrderInfoToGrid writes to those same names, so renaming a grid column breaks
                 // it.
-                dtable.Columns.Add(dgvCol.DataPropertyName, dgvCol.ValueType);
+                dtable.Columns.Add(dgvCol.DataPropertyName, typeof(OrderInfo).GetProperty(dgvCol.DataPropertyName).PropertyType);
                 dgvCol.AutoSizeMode = DataGridViewAutoSizeColumnMode.NotSet;
             }
 

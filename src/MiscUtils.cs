@@ -159,42 +159,57 @@ namespace IBosa
                     continue;
                 }
 
-                if (p.last_try.AddMinutes(msg_delete_old_after) < DateTime.Now)
+                // A message older than msg_delete_old_after minutes, counted from its own time,
+                // is dropped unmailed.
+                if (p.dt.AddMinutes(msg_delete_old_after) < DateTime.Now)
                 {
                     localBuffer.RemoveAt(i);
+                    continue;
                 }
 
                 try
                 {
-                    foreach (string m in filterList.Items)
-                    {
-                        if (p.Message.ToLower().Contains(m.ToLower()))
+                    // The message is checked against every entry; without filter.config nothing
+                    // matches.
+                    string found = null;
+                    if (filterList != null)
+                        foreach (string m in filterList.Items)
                         {
-                            log.Info(String.Format("Detected '{0}' in error message", m));
-
-                            if (email_notification_enabled)
+                            if (p.Message.ToLower().Contains(m.ToLower()))
                             {
-                                string body = String.Format("{0}, ibId={1}, ErrorCode={2}, {3}",
-                                    p.dt, p.ibId, p.ErrorCode, p.Message);
-
-                                if (sendMail("New error/event", body))
-                                    localBuffer.RemoveAt(i);
-                                else
-                                {
-                                    log.Error("Sending email faild. Retry after " + msg_try_after + " minutes.");
-                                    // p is a copy of the struct, so the new last_try takes effect
-                                    // only after it is written back into the list.
-                                    p.last_try = DateTime.Now;
-                                    localBuffer[i] = p;
-                                    i++;
-                                }
-
-                                continue;
+                                found = m;
+                                break;
                             }
                         }
 
-                        localBuffer.RemoveAt(i);
+                    if (found != null)
+                    {
+                        log.Info(String.Format("Detected '{0}' in error message", found));
+
+                        if (email_notification_enabled)
+                        {
+                            string body = String.Format("{0}, ibId={1}, ErrorCode={2}, {3}",
+                                p.dt, p.ibId, p.ErrorCode, p.Message);
+
+                            if (sendMail("New error/event", body))
+                                localBuffer.RemoveAt(i);
+                            else
+                            {
+                                log.Error("Sending email faild. Retry after " + msg_try_after + " minutes.");
+                                // p is a copy of the struct, so the new last_try takes effect
+                                // only after it is written back into the list.
+                                p.last_try = DateTime.Now;
+                                localBuffer[i] = p;
+                                i++;
+                            }
+
+                            continue;
+                        }
                     }
+
+                    // A message that matches no entry, or matches with mail turned off, is
+                    // dropped.
+                    localBuffer.RemoveAt(i);
                 }
                 catch
                 {

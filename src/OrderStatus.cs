@@ -12,6 +12,7 @@ namespace IBosa
         PendingCancel,
         PendingCancelReplace,
         Canceled,
-        Filled
+        Filled,
+        NA
     }
 }

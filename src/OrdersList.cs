@@ -326,7 +326,7 @@ namespace IBosa
 		/// Allows only types from this assembly plus primitives, string, DateTime and decimal, or
 		/// arrays of these; any other type stops deserialization.
 		/// </summary>
-		private sealed class OrdersListBinder : SerializationBinder
+		internal sealed class OrdersListBinder : SerializationBinder
 		{
 			public override Type BindToType(string assemblyName, string typeName)
 			{
