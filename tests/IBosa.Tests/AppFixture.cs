@@ -73,18 +73,23 @@ namespace IBosa.Tests
             return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
         }
 
-        /// <summary>Sets appSettings in the test's config file, before the classes that read them are made.</summary>
+        /// <summary>
+        /// Sets appSettings for this run, in the configuration that ConfigurationManager has loaded
+        /// (Mono's), before the classes that read them are made.
+        /// </summary>
         public static void Settings(params object[] keysAndValues)
         {
-            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap
-                { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Configuration config = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
             for (int i = 0; i < keysAndValues.Length; i += 2)
                 config.AppSettings.Settings[(string)keysAndValues[i]].Value = Convert.ToString(keysAndValues[i + 1]);
-            config.Save(ConfigurationSaveMode.Modified);
-            // Mono's RefreshSection keeps the loaded file; its cache is dropped so the next read
-            // loads the saved values.
-            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            system.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(system, null);
+        }
+
+        /// <summary>A file the program may be writing just now; empty until it can be read.</summary>
+        public static string Text(string path)
+        {
+            try { return File.ReadAllText(path); }
+            catch (IOException) { return ""; }
         }
 
         public static int FreePort()
@@ -121,7 +126,7 @@ namespace IBosa.Tests
     }
 
     /// <summary>
-    /// A local SMTP listener that keeps what it is sent; while Down it answers every mail with 421.
+    /// A local SMTP listener that keeps what it is sent, bodies decoded; while Down it answers every mail with 421.
     /// </summary>
     public class SmtpListener
     {
@@ -165,7 +170,11 @@ namespace IBosa.Tests
                         w.WriteLine("354 go on");
                         StringBuilder mail = new StringBuilder();
                         while ((line = r.ReadLine()) != null && line != ".") mail.AppendLine(line);
-                        lock (Mails) Mails.Add(mail.ToString());
+                        string text = mail.ToString();
+                        int body = text.IndexOf(Environment.NewLine + Environment.NewLine);
+                        if (text.Contains("Content-Transfer-Encoding: base64") && body > 0)
+                            text = text.Substring(0, body) + Environment.NewLine + Encoding.UTF8.GetString(Convert.FromBase64String(text.Substring(body)));
+                        lock (Mails) Mails.Add(text);
                         w.WriteLine("250 ok");
                     }
                     else if (cmd.StartsWith("QUIT")) { w.WriteLine("221 bye"); return; }
