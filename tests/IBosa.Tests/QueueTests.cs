@@ -51,9 +51,10 @@ namespace IBosa.Tests
             int saved = Saved().Length;
             Ui.Drop(Path.Combine("Private$", "MyQueue"), "no orders", "<orders><order/></orders>");
             Ui.Until(() => !File.Exists(Path.Combine("Private$", "MyQueue", "no orders")));
-            Ui.Drop(Path.Combine("Private$", "MyQueue"), "order 3014", Ui.Orders(Ui.Order(3014)));
-            Ui.Until(() => app.Order(3014) != null);
-            Ui.Until(() => Saved().Length == saved + 1);
+            string next = Ui.Orders(Ui.Order(3014));
+            Ui.Drop(Path.Combine("Private$", "MyQueue"), "order 3014", next);
+            Ui.Until(() => Saved().Contains(next));
+            Assert.Equal(saved + 1, Saved().Length);
         }
     }
 }
