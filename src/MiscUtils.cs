@@ -169,47 +169,41 @@ namespace IBosa
 
                 try
                 {
-                    // The message is checked against every entry; without filter.config nothing
-                    // matches.
-                    string found = null;
-                    if (filterList != null)
-                        foreach (string m in filterList.Items)
-                        {
-                            if (p.Message.ToLower().Contains(m.ToLower()))
-                            {
-                                found = m;
-                                break;
-                            }
-                        }
-
-                    if (found != null)
+                    // The first matching entry decides; without filter.config nothing matches.
+                    bool handled = false;
+                    foreach (string m in filterList == null ? new List<string>() : filterList.Items)
                     {
-                        log.Info(String.Format("Detected '{0}' in error message", found));
-
-                        if (email_notification_enabled)
+                        if (p.Message.ToLower().Contains(m.ToLower()))
                         {
-                            string body = String.Format("{0}, ibId={1}, ErrorCode={2}, {3}",
-                                p.dt, p.ibId, p.ErrorCode, p.Message);
+                            log.Info(String.Format("Detected '{0}' in error message", m));
 
-                            if (sendMail("New error/event", body))
-                                localBuffer.RemoveAt(i);
-                            else
+                            if (email_notification_enabled)
                             {
-                                log.Error("Sending email faild. Retry after " + msg_try_after + " minutes.");
-                                // p is a copy of the struct, so the new last_try takes effect
-                                // only after it is written back into the list.
-                                p.last_try = DateTime.Now;
-                                localBuffer[i] = p;
-                                i++;
-                            }
+                                string body = String.Format("{0}, ibId={1}, ErrorCode={2}, {3}",
+                                    p.dt, p.ibId, p.ErrorCode, p.Message);
 
-                            continue;
+                                if (sendMail("New error/event", body))
+                                    localBuffer.RemoveAt(i);
+                                else
+                                {
+                                    log.Error("Sending email faild. Retry after " + msg_try_after + " minutes.");
+                                    // p is a copy of the struct, so the new last_try takes effect
+                                    // only after it is written back into the list.
+                                    p.last_try = DateTime.Now;
+                                    localBuffer[i] = p;
+                                    i++;
+                                }
+
+                                handled = true;
+                            }
+                            break;
                         }
                     }
 
                     // A message that matches no entry, or matches with mail turned off, is
                     // dropped.
-                    localBuffer.RemoveAt(i);
+                    if (!handled)
+                        localBuffer.RemoveAt(i);
                 }
                 catch
                 {
