@@ -211,7 +211,20 @@ namespace IBosa.Tests
 
             Form = Ui.Run(() => { MainForm f = new MainForm(); f.Show(); return f; });
             Ui.Until(() => Messages("allConnectivityMessages").Any(m => m.EventMessage == "Broker is ready to trade !"));
+            WaitResynced();
+        }
+
+        /// <summary>Waits until the adapter has processed its resync and may send orders again.</summary>
+        public void WaitResynced()
+        {
             Ui.Until(() => Ui.Field<bool>(Ui.Field<IBAdapter>(Form, "ibAdapter"), "ReceivedRequestsProcessed"));
+        }
+
+        /// <summary>Waits until the order is known and Submitted at TWS.</summary>
+        public OrderInfo Submitted(long genRefId)
+        {
+            Ui.Until(() => Order(genRefId) != null && Order(genRefId).Status == OrderStatus.Submitted);
+            return Order(genRefId);
         }
 
         public void StartStandIn(int firstId)

@@ -24,8 +24,7 @@ namespace IBosa.Tests
         private OrderInfo Place(long id, string primaryExch = "NASDAQ", string extra = "")
         {
             Ui.Drop(app.Folder, id + ".xml", Ui.Orders(Ui.Order(id, primaryExch: primaryExch, extra: extra)));
-            Ui.Until(() => app.Order(id) != null && app.Order(id).Status == OrderStatus.Submitted);
-            return app.Order(id);
+            return app.Submitted(id);
         }
 
         private string[] Events(OrderInfo o)
@@ -143,7 +142,7 @@ namespace IBosa.Tests
             Ui.Until(() => app.Messages("allConnectivityMessages").Count(m => m.EventMessage == "Broker is ready to trade !") == ready + 1);
 
             Assert.Contains("Connectivity between IB and TWS has been lost", app.Messages("allConnectivityMessages").Select(m => m.EventMessage));
-            Ui.Until(() => Ui.Field<bool>(Ui.Field<IBAdapter>(app.Form, "ibAdapter"), "ReceivedRequestsProcessed"));
+            app.WaitResynced();
         }
 
         [Fact]
@@ -159,7 +158,7 @@ namespace IBosa.Tests
             Assert.Contains(app.Messages("allConnectivityMessages"), m => m.EventType == EvntType.Disconnected);
             Assert.Contains("Order is with unknown status, most probably is to be Canceled", Events(o));
             Assert.Contains(app.Messages("allMessages"), m => m.EventMessage.StartsWith("Orders with genRefIDs=") && m.EventMessage.Contains("2007"));
-            Ui.Until(() => Ui.Field<bool>(Ui.Field<IBAdapter>(app.Form, "ibAdapter"), "ReceivedRequestsProcessed"));
+            app.WaitResynced();
         }
 
         [Fact]

@@ -94,7 +94,7 @@ namespace IBosa.Tests
         public void TheProgramSavesItsOrdersOnEveryChangeAndItsPositionsOnItsInterval()
         {
             Ui.Drop(app.Folder, "2101.xml", Ui.Orders(Ui.Order(2101)));
-            Ui.Until(() => app.Order(2101) != null && app.Order(2101).Status == OrderStatus.Submitted);
+            app.Submitted(2101);
 
             Ui.Until(() => OrdersList.LoadFromFile("allOrders.szd").Any(o => o.GenRefID == 2101 && o.Status == OrderStatus.Submitted));
             Ui.Until(() => Ui.Text("rt_positions.csv").Contains("2101,0,150,Submitted,10.25000"));

@@ -28,9 +28,9 @@ namespace IBosa.Tests
         {
             string xml = Ui.Orders(Ui.Order(3001));
             Ui.Drop(Path.Combine("Private$", "MyQueue"), "order 3001", xml);
-            Ui.Until(() => app.Order(3001) != null && app.Order(3001).Status == OrderStatus.Submitted);
+            OrderInfo o = app.Submitted(3001);
 
-            Assert.Contains("place " + app.Order(3001).OrderID + ": Buy Limit 150 AAPL", app.StandInLog.ToString());
+            Assert.Contains("place " + o.OrderID + ": Buy Limit 150 AAPL", app.StandInLog.ToString());
             Ui.Until(() => Saved().Contains(xml));
         }
 
@@ -38,7 +38,7 @@ namespace IBosa.Tests
         public void EachOrderOfAMessageStandsOnItsOwnAndAMessageWithoutOrdersIsDropped()
         {
             Ui.Drop(Path.Combine("Private$", "MyQueue"), "order 3011", Ui.Orders(Ui.Order(3011)));
-            Ui.Until(() => app.Order(3011) != null && app.Order(3011).Status == OrderStatus.Submitted);
+            app.Submitted(3011);
 
             string xml = Ui.Orders(Ui.Order(3011, "New", qty: 0), Ui.Order(3012, type: "XYZ"), Ui.Order(3013, account: ""));
             Ui.Drop(Path.Combine("Private$", "MyQueue"), "orders 3011-3013", xml);
