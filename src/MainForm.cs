@@ -158,13 +158,15 @@ namespace IBosa
             msmqow.ModifyOrder += OnModifyOrder;
             msmqow.NewMessage += OnFileParsed;
             msmqowThread = new Thread(msmqow.Run);
-            msmqowThread.Start();
+            // The threads that call into the form start once Load has returned: under Mono,
+            // InvokeRequired is false on other threads until then.
+            BeginInvoke(new MethodInvoker(msmqowThread.Start));
 
             //Setup IBAdapter
             bw_ibAdapter = new Thread(ibAdapter.Run);
             bw_ibAdapter.IsBackground = true;
             bw_ibAdapter.Name = @"Ib Adapter Thread";
-            bw_ibAdapter.Start();
+            BeginInvoke(new MethodInvoker(bw_ibAdapter.Start));
 
             ibAdapter.NewConnectivityMessage += miscUtils.NewConnectivityMessage;
 
@@ -172,17 +174,17 @@ namespace IBosa
             bw_miscUtils = new Thread(miscUtils.Run);
             bw_miscUtils.IsBackground = true;
             bw_miscUtils.Name = @"Misc Utils Thread";
-            bw_miscUtils.Start();
+            BeginInvoke(new MethodInvoker(bw_miscUtils.Start));
 
             saveOrdersThread = new Thread(saveOrdersLoop);
             saveOrdersThread.IsBackground = true;
             saveOrdersThread.Name = @"Save Orders Thread";
-            saveOrdersThread.Start();
+            BeginInvoke(new MethodInvoker(saveOrdersThread.Start));
 
             statsThread = new Thread(UpdateStats);
             statsThread.IsBackground = true;
             statsThread.Name = @"Update Stats Thread";
-            statsThread.Start();
+            BeginInvoke(new MethodInvoker(statsThread.Start));
 
             dgAllMessages.Columns[0].DefaultCellStyle.Format = @"dd'/'MM'/'yyyy HH:mm:ss.fff";
             dgEvents.Columns[0].DefaultCellStyle.Format = @"dd'/'MM'/'yyyy HH:mm:ss.fff";

@@ -19,6 +19,7 @@ namespace IBosa.Tests
     public static class Ui
     {
         private static Control control;
+        private static Thread thread;
 
         private static Control Control
         {
@@ -42,15 +43,20 @@ namespace IBosa.Tests
                         t.Start();
                         ready.WaitOne();
                         control = made;
+                        thread = t;
                     }
                     return control;
                 }
             }
         }
 
+        /// <summary>Runs f on the UI thread; fails, rather than hangs, when that thread does not answer.</summary>
         public static T Run<T>(Func<T> f)
         {
-            return (T)Control.Invoke(f);
+            if (Thread.CurrentThread == thread) return f();
+            IAsyncResult r = Control.BeginInvoke(f);
+            Assert.True(r.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the UI thread did not answer");
+            return (T)Control.EndInvoke(r);
         }
 
         public static void Until(Func<bool> condition, int seconds = 20, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
@@ -202,6 +208,16 @@ namespace IBosa.Tests
             Environment.CurrentDirectory = Folder;
             foreach (string f in new[] { "allOrders.szd", "rt_positions.csv" }) File.Delete(f);
             foreach (string d in new[] { "processed", "Private$" }) if (Directory.Exists(d)) Directory.Delete(d, true);
+            // An allOrders.szd from two days before: a Filled order and 39 Canceled ones, older than KeepHistory.Hours.
+            OrdersList old = new OrdersList();
+            for (int i = 0; i < 40; i++)
+            {
+                OrderInfo o = new OrderInfo(9000 + i, OrderType.BuyLimit);
+                o.setStatus(i == 0 ? OrderStatus.Filled : OrderStatus.Canceled, EvntType.Status, "done");
+                o.AddNewEvent(new EventInfo(DateTime.Now.AddDays(-2), EvntType.Status, "two days before"));
+                old.Add(o);
+            }
+            old.SaveToFile("allOrders.szd");
             StartStandIn(1);
 
             Ui.Settings("TWS.port", Port, "TWS.reconnectTimeout.Seconds", 1, "SaveOrders.SecondsInterval", 1,

@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -32,6 +34,38 @@ namespace IBosa.Tests
             Assert.Contains(connectivity, m => m.StartsWith("Connecting to Tws [127.0.0.1:" + app.Port + "]"));
             Assert.Contains(connectivity, m => m.StartsWith("Connected to Tws server version"));
             Assert.Contains("Broker is ready to trade !", connectivity);
+        }
+
+        [Fact]
+        public void OrdersAndMessagesOlderThanKeepHistoryAreClearedWhileWorkingOrdersStay()
+        {
+            // The fixture's allOrders.szd held 40 Canceled and Filled orders two days old: the clear at start removes them,
+            // and order files are still taken after it.
+            Ui.Until(() => !app.Orders.Any(o => o.GenRefID >= 9000 && o.GenRefID < 9040));
+            Ui.Drop(app.Folder, "2201.xml", Ui.Orders(Ui.Order(2201), Ui.Order(2202)));
+            OrderInfo working = app.Submitted(2201);
+            OrderInfo canceled = app.Submitted(2202);
+            Ui.Drop(app.Folder, "2202-cancel.xml", Ui.Orders(Ui.Order(2202, "Cancel")));
+            Ui.Until(() => canceled.Status == OrderStatus.Canceled);
+
+            EventInfo old = new EventInfo(DateTime.Now.AddDays(-2), EvntType.Message, "two days before");
+            Ui.Run(() =>
+            {
+                working.AddNewEvent(old);
+                canceled.AddNewEvent(old);
+                Ui.Field<BindingList<EventInfo>>(app.Form, "allMessages").Add(old);
+                Ui.Field<BindingList<EventInfo>>(app.Form, "allConnectivityMessages").Add(old);
+                return 0;
+            });
+            // From this thread, as the MiscUtils thread asks for it.
+            app.Form.UpdateMiscUtils(ReportCmd.ClearLists);
+
+            Assert.Same(working, app.Order(2201));
+            Assert.Null(app.Order(2202));
+            Assert.Equal(new long[] { 2201 }, Ui.Run(() => Ui.Field<DataTable>(app.Form, "dtable").Select("GenRefID IN (2201, 2202)").Select(r => (long)r["GenRefID"]).ToArray()));
+            Assert.DoesNotContain(old, app.Messages("allMessages"));
+            Assert.DoesNotContain(old, app.Messages("allConnectivityMessages"));
+            Assert.NotEmpty(app.Messages("allConnectivityMessages"));
         }
     }
 }
