@@ -125,7 +125,10 @@ namespace IBosa
         {
             // The filter is tied to whatever child control sits at (40,40) inside the property
             // grid. It throws if there is none.
-            Application.AddMessageFilter(new MyFilter() { hwnd = pgAllOrders.GetChildAtPoint(new Point(40, 40)).Handle });
+            Control pgView = pgAllOrders.GetChildAtPoint(new Point(40, 40));
+            // Under Mono that child is a border control that holds the view.
+            if (pgView.GetType().Name == "BorderHelperControl") pgView = pgView.Controls[0];
+            Application.AddMessageFilter(new MyFilter() { hwnd = pgView.Handle });
 
             processConfiguration();
 
