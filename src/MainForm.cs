@@ -1164,6 +1164,8 @@ namespace IBosa
 
         private void button1_Click(object sender, EventArgs e)
         {
+            // Mono's shell execute hands no folder to the desktop's opener, so it is called by name.
+            if (Environment.OSVersion.Platform == PlatformID.Unix) { System.Diagnostics.Process.Start("xdg-open", "\"" + AppDomain.CurrentDomain.BaseDirectory + "\""); return; }
             System.Diagnostics.Process.Start(AppDomain.CurrentDomain.BaseDirectory);
         }
 

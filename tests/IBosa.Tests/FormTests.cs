@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -78,6 +79,31 @@ namespace IBosa.Tests
                 Message m = Message.Create(view, msg, IntPtr.Zero, IntPtr.Zero);
                 Assert.Contains(filters, f => f.PreFilterMessage(ref m));
             }
+        }
+
+        [Fact]
+        public void OpenAppFolderHandsTheProgramsFolderToTheDesktopsOpener()
+        {
+            string bin = Path.Combine(Path.GetTempPath(), "ibosa-opener-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            string opener = Path.Combine(bin, "xdg-open"), given = Path.Combine(bin, "given");
+            File.WriteAllText(opener, "#!/bin/sh\nprintf '%s' \"$@\" > \"" + given + ".tmp\" && mv \"" + given + ".tmp\" \"" + given + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x \"" + opener + "\"").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+            try
+            {
+                Ui.Run(() => { Field<Button>("btnOpenAppFolder").PerformClick(); return 0; });
+                Ui.Until(() => File.Exists(given));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+
+            Assert.Equal(AppDomain.CurrentDomain.BaseDirectory, File.ReadAllText(given));
+            Assert.True(Ui.Run(() => app.Form.Visible && !app.Form.IsDisposed));
+            Directory.Delete(bin, true);
         }
     }
 }
