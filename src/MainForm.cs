@@ -132,6 +132,9 @@ namespace IBosa
 
             processConfiguration();
 
+            // Under Mono, DataGridView raises no RowsAdded for the rows of a bound list.
+            if (Type.GetType("Mono.Runtime") != null) foreach (DataGridView grid in new DataGridView[] { dgEvents, dgConnectivity, dgAllMessages }) grid.DataBindingComplete += grid_DataBindingComplete;
+
             InitAllOrders();
             InitConnectivity();
             InitAllMessages();
@@ -1160,6 +1163,31 @@ namespace IBosa
             // The newest messages are inserted at the top, so the grid scrolls back to the first
             // row.
             grid.FirstDisplayedScrollingRowIndex = 0;
+        }
+
+        /// <summary>
+        /// Under Mono, gives the rows of a newly bound list, and those that the list adds later,
+        /// to grid_RowsAdded.
+        /// </summary>
+        private void grid_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
+        {
+            DataGridView grid = (DataGridView)sender;
+            IBindingList list = grid.DataSource as IBindingList;
+            if (list == null) return;
+            // Handlers run in the order they were added, so this one runs after the grid's own.
+            list.ListChanged -= boundList_ListChanged;
+            list.ListChanged += boundList_ListChanged;
+            if (grid.Rows.Count > 0) grid_RowsAdded(grid, new DataGridViewRowsAddedEventArgs(0, grid.Rows.Count));
+        }
+
+        /// <summary>
+        /// Mono adds the new row at the end and shows each item in the row at its list position, so
+        /// every row from the new item's position on shows another item and is coloured again.
+        /// </summary>
+        private void boundList_ListChanged(object sender, ListChangedEventArgs e)
+        {
+            foreach (DataGridView grid in new DataGridView[] { dgEvents, dgConnectivity, dgAllMessages })
+                if (grid.DataSource == sender && e.ListChangedType == ListChangedType.ItemAdded) grid_RowsAdded(grid, new DataGridViewRowsAddedEventArgs(e.NewIndex, grid.Rows.Count - e.NewIndex));
         }
 
         private void button1_Click(object sender, EventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -28,15 +29,18 @@ namespace IBosa.Tests
             return Ui.Field<T>(app.Form, name);
         }
 
-        /// <summary>Makes the order's row current in the Orders grid, as a click on it does.</summary>
-        private void Select(long genRefId)
+        /// <summary>Places an order from a file and makes its row current in the Orders grid, as a click on it does.</summary>
+        private OrderInfo Selected(long genRefId, string extra = "")
         {
+            Ui.Drop(app.Folder, genRefId + ".xml", Ui.Orders(Ui.Order(genRefId, extra: extra)));
+            OrderInfo o = app.Submitted(genRefId);
             Ui.Run(() =>
             {
                 DataGridView grid = Field<DataGridView>("dgAllOrders");
                 grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => (long)r.Cells[0].Value == genRefId).Cells[0];
                 return 0;
             });
+            return o;
         }
 
         private static IEnumerable<GridItem> Items(GridItem item)
@@ -52,10 +56,8 @@ namespace IBosa.Tests
         [Fact]
         public void SelectingAnOrderShowsItInThePropertyGridWithItsEventsAndTheGridTakesNoInput()
         {
-            Ui.Drop(app.Folder, "2301.xml", Ui.Orders(Ui.Order(2301, extra: "<IBalgo><algoStrategy>Vwap</algoStrategy><MaxPercentage>0.1</MaxPercentage>" +
-                "<StartTime>09:30:00 EST</StartTime><EndTime>16:00:00 EST</EndTime><Allow_trading_past_end_time>0</Allow_trading_past_end_time><noTakeLiq>1</noTakeLiq></IBalgo>")));
-            OrderInfo o = app.Submitted(2301);
-            Select(2301);
+            OrderInfo o = Selected(2301, "<IBalgo><algoStrategy>Vwap</algoStrategy><MaxPercentage>0.1</MaxPercentage><StartTime>09:30:00 EST</StartTime>" +
+                "<EndTime>16:00:00 EST</EndTime><Allow_trading_past_end_time>0</Allow_trading_past_end_time><noTakeLiq>1</noTakeLiq></IBalgo>");
 
             PropertyGrid pg = Field<PropertyGrid>("pgAllOrders");
             Assert.Same(o, Ui.Run(() => pg.SelectedObject));
@@ -104,6 +106,22 @@ namespace IBosa.Tests
             Assert.Equal(AppDomain.CurrentDomain.BaseDirectory, File.ReadAllText(given));
             Assert.True(Ui.Run(() => app.Form.Visible && !app.Form.IsDisposed));
             Directory.Delete(bin, true);
+        }
+
+        [Fact]
+        public void MessageRowsAreColouredByTheirEventType()
+        {
+            Func<string, string, Color> back = (grid, text) => Ui.Run(() => Field<DataGridView>(grid).Rows.Cast<DataGridViewRow>()
+                .First(r => ((EventInfo)r.DataBoundItem).EventMessage.StartsWith(text)).DefaultCellStyle.BackColor);
+            Assert.Equal(Color.LightGreen, back("dgConnectivity", "Broker is ready to trade !"));
+            Assert.Equal(Color.LightBlue, back("dgConnectivity", "Connected to Tws server version"));
+
+            OrderInfo o = Selected(2302);
+            app.StandIn.Command("error " + o.OrderID + " 201 Order rejected - reason: colour");
+            Ui.Until(() => o.Events.Any(e => e.EventMessage.Contains("colour")));
+
+            Assert.Equal(Color.Tomato, back("dgEvents", "ErrorCode=201, Order rejected - reason: colour"));
+            Assert.Equal(Color.LightBlue, back("dgEvents", "Received command for new order"));
         }
     }
 }
