@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Krs.Ats.IBNet;
 using Xunit;
@@ -122,6 +123,61 @@ namespace IBosa.Tests
 
             Assert.Equal(Color.Tomato, back("dgEvents", "ErrorCode=201, Order rejected - reason: colour"));
             Assert.Equal(Color.LightBlue, back("dgEvents", "Received command for new order"));
+        }
+
+        [Fact]
+        public void StatusAndSymbolFiltersCombineAndUncheckingThemShowsEveryOrder()
+        {
+            string ibm = Ui.Orders(Ui.Order(2402), Ui.Order(2403)).Replace("AAPL", "IBM");
+            Ui.Drop(app.Folder, "2401.xml", Ui.Orders(Ui.Order(2401)));
+            Ui.Drop(app.Folder, "2402.xml", ibm);
+            app.Submitted(2401);
+            app.Submitted(2402);
+            app.Submitted(2403);
+            Ui.Drop(app.Folder, "2401-cancel.xml", Ui.Orders(Ui.Order(2401, "Cancel"), Ui.Order(2402, "Cancel")));
+            Ui.Until(() => app.Order(2401).Status == OrderStatus.Canceled && app.Order(2402).Status == OrderStatus.Canceled);
+
+            Func<Action, long[][]> shown = act => Ui.Run(() =>
+            {
+                act();
+                return new[]
+                {
+                    Field<DataGridView>("dgAllOrders").Rows.Cast<DataGridViewRow>().Select(r => (long)r.Cells[0].Value).OrderBy(i => i).ToArray(),
+                    app.Orders.Where(o => o.Status == OrderStatus.Canceled).Select(o => o.GenRefID).OrderBy(i => i).ToArray(),
+                    app.Orders.Select(o => o.GenRefID).OrderBy(i => i).ToArray()
+                };
+            });
+            long[][] canceled = shown(() =>
+            {
+                Field<CheckBox>("chbAllOrdersSymbolFilter").Checked = false;
+                Field<ComboBox>("cbAllOrdersStatuses").SelectedItem = OrderStatus.Canceled;
+                Field<CheckBox>("chbAllOrdersStatusesFilter").Checked = true;
+            });
+            Assert.Contains(2401, canceled[0]);
+            Assert.Equal(canceled[1], canceled[0]);
+
+            long[][] both = shown(() =>
+            {
+                Field<TextBox>("eAllOrdersSymbol").Text = "IBM";
+                Field<CheckBox>("chbAllOrdersSymbolFilter").Checked = true;
+            });
+            Assert.Equal(new long[] { 2402 }, both[0]);
+
+            long[][] none = shown(() =>
+            {
+                Field<CheckBox>("chbAllOrdersStatusesFilter").Checked = false;
+                Field<CheckBox>("chbAllOrdersSymbolFilter").Checked = false;
+            });
+            Assert.Equal(none[2], none[0]);
+        }
+
+        [Fact]
+        public void MsgPerSecLabelShowsTheRateOfMessagesSentAndItsMaximum()
+        {
+            Ui.Drop(app.Folder, "2501.xml", Ui.Orders(Ui.Order(2501), Ui.Order(2502), Ui.Order(2503)));
+            app.Submitted(2503);
+
+            Ui.Until(() => Regex.Match(Field<Label>("lblMsgPerSec").Text, @"^\d+\.\d\d Msg/Sec Max: (\d+\.\d\d) Msg/Sec$") is Match m && m.Success && double.Parse(m.Groups[1].Value) > 0);
         }
     }
 }

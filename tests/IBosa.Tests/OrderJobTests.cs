@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 
@@ -46,7 +45,6 @@ namespace IBosa.Tests
             Ui.Until(() => File.Exists(Path.Combine("processed", "2001.xml")));
             Assert.Equal(1, Ui.Run(() => Ui.Field<System.Data.DataTable>(app.Form, "dtable").Select("GenRefID = 2001").Length));
             Assert.Equal(sentBefore + 1, Ui.Field<IBAdapter>(app.Form, "ibAdapter").MessageCount);
-            Ui.Until(() => Regex.IsMatch(Ui.Field<Label>(app.Form, "lblMsgPerSec").Text, @"Max: [1-9][\d.]* Msg/Sec"));
 
             // A gen_ref_id already known is refused.
             Ui.Drop(app.Folder, "2001-again.xml", Ui.Orders(Ui.Order(2001, qty: 999)));
