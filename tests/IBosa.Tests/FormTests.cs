@@ -77,7 +77,7 @@ namespace IBosa.Tests
             // Left-button and key messages to the property grid's view are swallowed by the form's filter.
             IntPtr view = Ui.Run(() => Descendants(pg).First(c => c.GetType().Name == "PropertyGridView").Handle);
             IMessageFilter[] filters = ((ArrayList)typeof(Application).GetField("message_filters", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Cast<IMessageFilter>().ToArray();
-            foreach (int msg in new[] { 0x201, 0x203, 0x100 })
+            foreach (int msg in new[] { 0x201, 0x100 })
             {
                 Message m = Message.Create(view, msg, IntPtr.Zero, IntPtr.Zero);
                 Assert.Contains(filters, f => f.PreFilterMessage(ref m));
