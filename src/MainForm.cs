@@ -400,6 +400,8 @@ namespace IBosa
                 {
                     if (((OrderInfo)pgAllOrders.SelectedObject).GenRefID == order.GenRefID)
                     {
+                        // Under Mono the same object set again is not shown anew, so the order is selected again.
+                        if (Type.GetType("Mono.Runtime") != null) { pgAllOrders.SelectedObject = null; dgAllOrders_SelectionChanged(dgAllOrders, null); }
                         pgAllOrders.SelectedObject = order;
                         dgEvents.DataSource = order.Events;
                     }

@@ -30,23 +30,39 @@ namespace IBosa.Tests
             return Ui.Field<T>(app.Form, name);
         }
 
+        private const string Vwap = "<IBalgo><algoStrategy>Vwap</algoStrategy><MaxPercentage>0.1</MaxPercentage><StartTime>09:30:00 EST</StartTime>" +
+            "<EndTime>16:00:00 EST</EndTime><Allow_trading_past_end_time>0</Allow_trading_past_end_time><noTakeLiq>1</noTakeLiq></IBalgo>";
+
         /// <summary>Places an order from a file and makes its row current in the Orders grid, as a click on it does.</summary>
         private OrderInfo Selected(long genRefId, string extra = "")
         {
             Ui.Drop(app.Folder, genRefId + ".xml", Ui.Orders(Ui.Order(genRefId, extra: extra)));
             OrderInfo o = app.Submitted(genRefId);
+            Select(genRefId);
+            return o;
+        }
+
+        private void Select(long genRefId)
+        {
             Ui.Run(() =>
             {
                 DataGridView grid = Field<DataGridView>("dgAllOrders");
                 grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => (long)r.Cells[0].Value == genRefId).Cells[0];
                 return 0;
             });
-            return o;
         }
 
         private static IEnumerable<GridItem> Items(GridItem item)
         {
             return new[] { item }.Concat(item.GridItems.Cast<GridItem>().SelectMany(Items));
+        }
+
+        /// <summary>The property rows of the property grid, as it holds them now.</summary>
+        private static GridItem[] Properties(PropertyGrid pg)
+        {
+            GridItem root = pg.SelectedGridItem;
+            while (root.Parent != null) root = root.Parent;
+            return Items(root).Where(i => i.GridItemType == GridItemType.Property).ToArray();
         }
 
         private static IEnumerable<Control> Descendants(Control c)
@@ -57,17 +73,11 @@ namespace IBosa.Tests
         [Fact]
         public void SelectingAnOrderShowsItInThePropertyGridWithItsEventsAndTheGridTakesNoInput()
         {
-            OrderInfo o = Selected(2301, "<IBalgo><algoStrategy>Vwap</algoStrategy><MaxPercentage>0.1</MaxPercentage><StartTime>09:30:00 EST</StartTime>" +
-                "<EndTime>16:00:00 EST</EndTime><Allow_trading_past_end_time>0</Allow_trading_past_end_time><noTakeLiq>1</noTakeLiq></IBalgo>");
+            OrderInfo o = Selected(2301, Vwap);
 
             PropertyGrid pg = Field<PropertyGrid>("pgAllOrders");
             Assert.Same(o, Ui.Run(() => pg.SelectedObject));
-            Dictionary<string, object> shown = Ui.Run(() =>
-            {
-                GridItem root = pg.SelectedGridItem;
-                while (root.Parent != null) root = root.Parent;
-                return Items(root).Where(i => i.GridItemType == GridItemType.Property).GroupBy(i => i.Label).ToDictionary(g => g.Key, g => g.Last().Value);
-            });
+            Dictionary<string, object> shown = Ui.Run(() => Properties(pg).GroupBy(i => i.Label).ToDictionary(g => g.Key, g => g.Last().Value));
             Assert.Equal(2301L, shown["GenRefID"]);
             Assert.Equal("0.1", ((TagValue)shown["maxPctVol"]).Value);
             Assert.Equal("1", ((TagValue)shown["noTakeLiq"]).Value);
@@ -82,6 +92,41 @@ namespace IBosa.Tests
                 Message m = Message.Create(view, msg, IntPtr.Zero, IntPtr.Zero);
                 Assert.Contains(filters, f => f.PreFilterMessage(ref m));
             }
+        }
+
+        [Fact]
+        public void AFillOfTheSelectedOrderIsPaintedInThePropertyGridWithAlgoParamsLeftExpanded()
+        {
+            Selected(2304);
+            OrderInfo o = Selected(2303, Vwap);
+            PropertyGrid pg = Field<PropertyGrid>("pgAllOrders");
+            Control view = Ui.Run(() => Descendants(pg).First(c => c.GetType().Name == "PropertyGridView"));
+            // The view as the screen shows it once the pending paints are done.
+            Func<byte[]> painted = () => Ui.Run(() =>
+            {
+                Application.DoEvents();
+                Rectangle r = view.RectangleToScreen(view.ClientRectangle);
+                using (Bitmap b = new Bitmap(r.Width, r.Height))
+                using (MemoryStream png = new MemoryStream())
+                {
+                    using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, r.Size);
+                    b.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                    return png.ToArray();
+                }
+            });
+            byte[] before = painted();
+
+            app.StandIn.Command("fill " + o.OrderID + " 4 1.5");
+            Ui.Until(() => o.SharesFilled == 4);
+            byte[] after = painted();
+            Assert.True(Ui.Run(() => Properties(pg).First(i => i.Label == "algoParams").Expanded));
+
+            // What the view shows when the order is selected anew, as a click on another row and back does.
+            Select(2304);
+            Select(2303);
+            byte[] reselected = painted();
+            Assert.NotEqual(before, reselected);
+            Assert.Equal(reselected, after);
         }
 
         [Fact]
