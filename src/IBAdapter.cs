@@ -466,7 +466,8 @@ namespace IBosa
                             stTime = sw.ElapsedMilliseconds; tl.Add(sw.ElapsedMilliseconds - stTime);
 
                             // > 1. Set the orderID
-                            ordr.order.OrderID = currOrdId++;
+                            // Taken atomically, as NextValidId may set the id on the client's thread.
+                            ordr.order.OrderID = Interlocked.Increment(ref currOrdId) - 1;
                             tl.Add(sw.ElapsedMilliseconds - stTime);
 
                             // set AccNumber

@@ -160,8 +160,8 @@ namespace IBosa
 		#endregion
 		
 		/// <summary>
-		/// Opens the queue, or creates it if missing. On failure mq stays null and every Run loop
-		/// fails until Terminate is called.
+		/// Opens the queue, or creates it if missing. On failure mq stays null and Run returns at
+		/// once.
 		/// </summary>
 		public MSMQOrdersWatcher(string PathToWatch)
 		{
@@ -194,7 +194,7 @@ namespace IBosa
 		/// </summary>
 		public void Run()
 		{
-			while (!terminated)
+			while (!terminated && mq != null)
 			{
 				try
 				{
@@ -208,8 +208,9 @@ namespace IBosa
 					{
 						onNewMessage(msg.Label);
                         DateTime dt = DateTime.Now;
-                        // The millisecond timestamp keeps file names distinct for messages saved
-                        // in quick succession.
+                        // Messages saved within one clock tick get the same time, so the time is
+                        // moved on by a millisecond until the file name is free.
+                        while (File.Exists(_PathToProcessed + "queue_order " + dt.ToString("dd-MMM-yyyy HH-mm-ss fff") + ".xml")) dt = dt.AddMilliseconds(1);
                         TextWriter writer = new StreamWriter(_PathToProcessed + "queue_order " + dt.ToString("dd-MMM-yyyy HH-mm-ss fff") + ".xml");
 						writer.Write(xml);
                         writer.Close();

@@ -444,10 +444,10 @@ namespace IBosa
             {
                 if (orderDataDirty)
                 {
-                    this.Invoke(new MethodInvoker(allOrders_SaveToFile));
-                    // The flag is cleared after the save. A change made during the save still sets
-                    // it again, so that change is written on the next pass.
+                    // The flag is cleared before the save. A change made during or after the save
+                    // sets it again, so that change is written on the next pass.
                     orderDataDirty = false;
+                    this.Invoke(new MethodInvoker(allOrders_SaveToFile));
                 }
                 
                 Thread.Sleep(500);
@@ -912,9 +912,10 @@ namespace IBosa
                 if (order.OrderID >= 0)
                 {
                     order.Unsynchronized = false;
-                    // Enum.Parse throws on a status string that is not an OrderStatus name. In
-                    // that case the default branch below is never reached.
-                    OrderStatus os = (OrderStatus)Enum.Parse(typeof(OrderStatus), status, true);
+                    // A status string that is not an OrderStatus name is taken as NA, so the
+                    // default branch below reports it.
+                    OrderStatus os;
+                    if (!Enum.TryParse(status, true, out os)) os = OrderStatus.NA;
                     switch (os)
                     {
                         // PendingSubmit and Filled statuses are ignored here. Fills are tracked
@@ -1062,7 +1063,8 @@ namespace IBosa
             fow.StopWatch();
 
             // The save loop watches this flag. The adapter, utilities and queue watcher are told
-            // to stop before the threads are joined.
+            // to stop before the threads are joined. Each join lets the form answer the calls
+            // that a thread is waiting on, as it would hang on them otherwise.
             terminated = true;
 
             ibAdapter.Terminate();
@@ -1071,22 +1073,22 @@ namespace IBosa
             Cursor = Cursors.WaitCursor;
             try
             {
-                msmqowThread.Join();
+                while (!msmqowThread.Join(100)) Application.DoEvents();
             }
             catch { }
             try
             {
-                saveOrdersThread.Join();
+                while (!saveOrdersThread.Join(100)) Application.DoEvents();
             }
             catch { }
             try
             {
-                bw_ibAdapter.Join();
+                while (!bw_ibAdapter.Join(100)) Application.DoEvents();
             }
             catch { }
             try
             {
-                bw_miscUtils.Join();
+                while (!bw_miscUtils.Join(100)) Application.DoEvents();
             }
             catch { }
         }

@@ -273,26 +273,28 @@ namespace IBosa
             if (email_smtp_host.Equals("") || email_to.Equals(""))
                 return false;
 
-            MailMessage crntMailMessage = new MailMessage();
-            crntMailMessage.To.Add(email_to);
-            crntMailMessage.From = new MailAddress(email_user, "", Encoding.UTF8);
-            crntMailMessage.Subject = email_subject_prefix + subject;
-            crntMailMessage.Body = body;
-            crntMailMessage.BodyEncoding = Encoding.UTF8;
-            crntMailMessage.IsBodyHtml = false;
-            crntMailMessage.Priority = MailPriority.High;
-
-            SmtpClient smtpClient = new SmtpClient();
-            smtpClient.Credentials = new NetworkCredential(email_user, email_pass);
-            smtpClient.Port = email_smtp_port;
-            smtpClient.Host = email_smtp_host;
-            smtpClient.EnableSsl = email_smtp_ssl;
-
+            // An address that is not one (in Mail.Msg.To or Mail.Login.User) fails the send as
+            // well, so neither caller's loop is stopped by it.
             try
             {
+                MailMessage crntMailMessage = new MailMessage();
+                crntMailMessage.To.Add(email_to);
+                crntMailMessage.From = new MailAddress(email_user, "", Encoding.UTF8);
+                crntMailMessage.Subject = email_subject_prefix + subject;
+                crntMailMessage.Body = body;
+                crntMailMessage.BodyEncoding = Encoding.UTF8;
+                crntMailMessage.IsBodyHtml = false;
+                crntMailMessage.Priority = MailPriority.High;
+
+                SmtpClient smtpClient = new SmtpClient();
+                smtpClient.Credentials = new NetworkCredential(email_user, email_pass);
+                smtpClient.Port = email_smtp_port;
+                smtpClient.Host = email_smtp_host;
+                smtpClient.EnableSsl = email_smtp_ssl;
+
                 smtpClient.Send(crntMailMessage);
             }
-            catch (SmtpException e)
+            catch (Exception e)
             {
                 log.Error(e.ToString());
                 return false;
@@ -317,7 +319,7 @@ namespace IBosa
             {
                 save_seconds = Int32.Parse(ConfigurationManager.AppSettings["SaveOrders.SecondsInterval"]);
             }
-            catch (ConfigurationErrorsException) { save_seconds = 30; }
+            catch (Exception) { save_seconds = 30; }
             save_dt = new DateTime();
 
             if (System.IO.File.Exists("filter.config"))
@@ -345,38 +347,38 @@ namespace IBosa
             {
                 msg_try_after = Int32.Parse(ConfigurationManager.AppSettings["LogContainsSpecificContent.OnMailErrorTryAfter.Minutes"]);
             }
-            catch (ConfigurationErrorsException) { msg_try_after = 5; }
+            catch (Exception) { msg_try_after = 5; }
 
             try
             {
                 msg_delete_old_after = Int32.Parse(ConfigurationManager.AppSettings["LogContainsSpecificContent.RefuseAfter.Minutes"]);
             }
-            catch (ConfigurationErrorsException) { msg_delete_old_after = 15; }
+            catch (Exception) { msg_delete_old_after = 15; }
 
             try
             {
                 email_notification_enabled = Boolean.Parse(ConfigurationManager.AppSettings["EmailNofication.Enable"]);
             }
-            catch (ConfigurationErrorsException) { email_notification_enabled = true; }
+            catch (Exception) { email_notification_enabled = true; }
 
             try
             {
                 conn_minutes = Int32.Parse(ConfigurationManager.AppSettings["LostConnection.SendMailAfter.Minutes"]);
             }
-            catch (ConfigurationErrorsException) { conn_minutes = 1; }
+            catch (Exception) { conn_minutes = 1; }
 
             try
             {
                 conn_retry_after = Int32.Parse(ConfigurationManager.AppSettings["LostConnection.OnMailErrorTryAfter.Minutes"]);
             }
-            catch (ConfigurationErrorsException) { conn_retry_after = 5; }
+            catch (Exception) { conn_retry_after = 5; }
 
             // Starts the lost-connection clock at startup. conn_now starts false, so no connection
             // within conn_minutes after launch also leads to a mail.
             conn_dt = DateTime.Now;
 
 
-            try { email_to = ConfigurationManager.AppSettings["Mail.Msg.To"]; }
+            try { email_to = ConfigurationManager.AppSettings["Mail.Msg.To"] ?? ""; }
             catch (ConfigurationErrorsException) { email_to = ""; }
 
             try { email_subject_prefix = ConfigurationManager.AppSettings["Mail.Msg.SubjectPrefix"]; }
@@ -388,14 +390,14 @@ namespace IBosa
             try { email_pass = ConfigurationManager.AppSettings["Mail.Login.Pass"]; }
             catch (ConfigurationErrorsException) { email_pass = ""; }
 
-            try { email_smtp_host = ConfigurationManager.AppSettings["Mail.Smtp.Host"]; }
+            try { email_smtp_host = ConfigurationManager.AppSettings["Mail.Smtp.Host"] ?? ""; }
             catch (ConfigurationErrorsException) { email_smtp_host = ""; }
 
             try { email_smtp_port = Int32.Parse(ConfigurationManager.AppSettings["Mail.Smtp.Port"]); }
-            catch (ConfigurationErrorsException) { email_smtp_port = 25; }
+            catch (Exception) { email_smtp_port = 25; }
 
             try { email_smtp_ssl = Boolean.Parse(ConfigurationManager.AppSettings["Mail.Smtp.UseSSL"]); }
-            catch (ConfigurationErrorsException) { email_smtp_ssl = false; }
+            catch (Exception) { email_smtp_ssl = false; }
 
             try
             {

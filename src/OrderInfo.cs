@@ -901,7 +901,8 @@ namespace IBosa
 		/// <summary>
 		/// Both exchange prices are cleared first, so after a type change only the slot that fits
 		/// the new type holds a value. Market and market-on-close prices are kept in _filled_price,
-		/// outside the Order.
+		/// outside the Order, and only for this order's own Order, so building another Order (the
+		/// modified one) leaves the recorded fill price as it is.
 		/// </summary>
 		private void SetOrderPrice(ref Order ord, OrderType ordType, double price)
 		{
@@ -922,16 +923,16 @@ namespace IBosa
 					ord.LimitPrice = (decimal)price;
 					return;
 				case OrderType.BuyMarket:
-					this._filled_price = price;
+					if (ord == this._order) this._filled_price = price;
 					return;
 				case OrderType.SellMarket:
-					this._filled_price = price;
+					if (ord == this._order) this._filled_price = price;
 					return;
 				case OrderType.BuyMarketClose:
-					this._filled_price = price;
+					if (ord == this._order) this._filled_price = price;
 					return;
 				case OrderType.SellMarketClose:
-					this._filled_price = price;
+					if (ord == this._order) this._filled_price = price;
 					return;
 				case OrderType.BuyLimitClose:
 					ord.LimitPrice = (decimal)price;

@@ -50,7 +50,7 @@ namespace IBosa
 		{
 			ListChangedType type = e.ListChangedType;
 			
-			if (type == ListChangedType.ItemChanged &&
+			if (type == ListChangedType.ItemChanged && e.PropertyDescriptor != null &&
 			    e.PropertyDescriptor.Name.Equals("OrderID", StringComparison.OrdinalIgnoreCase))
 			{
 				lock (this)
@@ -99,6 +99,19 @@ namespace IBosa
 						genRefIDToOrderInfo.Add(Items[i].GenRefID, i-1);
 			}
 			base.RemoveItem(index);
+		}
+
+		/// <summary>
+		/// Clear empties both lookup maps with the items, so the same orders may be added again.
+		/// </summary>
+		protected override void ClearItems()
+		{
+			lock (this)
+			{
+				IBidToGenRefID.Clear();
+				genRefIDToOrderInfo.Clear();
+			}
+			base.ClearItems();
 		}
 
 		/// <summary>

@@ -11,7 +11,7 @@ namespace Krs.Ats.IBNet
     public enum OrderType { Market, Stop, Limit, LimitOnClose, MarketOnClose }
 
     /// <summary>Status names as TWS sends them.</summary>
-    public enum OrderStatus { PendingSubmit, PreSubmitted, Submitted, PendingCancel, Canceled, Filled }
+    public enum OrderStatus { PendingSubmit, PreSubmitted, Submitted, PendingCancel, Canceled, Filled, Inactive }
 
     public enum TimeInForce
     {

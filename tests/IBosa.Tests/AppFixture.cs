@@ -81,14 +81,17 @@ namespace IBosa.Tests
 
         /// <summary>
         /// Sets appSettings for this run, in the configuration that ConfigurationManager has loaded
-        /// (Mono's), before the classes that read them are made.
+        /// (Mono's), before the classes that read them are made; a null value leaves the key out.
         /// </summary>
         public static void Settings(params object[] keysAndValues)
         {
             object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Configuration config = (Configuration)system.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
             for (int i = 0; i < keysAndValues.Length; i += 2)
-                config.AppSettings.Settings[(string)keysAndValues[i]].Value = Convert.ToString(keysAndValues[i + 1]);
+            {
+                config.AppSettings.Settings.Remove((string)keysAndValues[i]);
+                if (keysAndValues[i + 1] != null) config.AppSettings.Settings.Add((string)keysAndValues[i], Convert.ToString(keysAndValues[i + 1]));
+            }
         }
 
         /// <summary>A file the program may be writing just now; empty until it can be read.</summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace IBosa.Tests
@@ -26,9 +28,20 @@ namespace IBosa.Tests
             Ui.Call(utils, "doError");
         }
 
-        private int Pending()
+        private int Pending(MiscUtils of = null)
         {
-            return ((System.Collections.ICollection)Ui.Field<object>(utils, "localBuffer")).Count;
+            return ((System.Collections.ICollection)Ui.Field<object>(of ?? utils, "localBuffer")).Count;
+        }
+
+        /// <summary>MiscUtils made, as MainForm makes it, while these settings stand.</summary>
+        private MiscUtils With(params object[] keysAndValues)
+        {
+            object[] before = (object[])keysAndValues.Clone();
+            for (int i = 0; i < before.Length; i += 2)
+                before[i + 1] = ConfigurationManager.AppSettings[(string)before[i]];
+            Ui.Settings(keysAndValues);
+            try { return new MiscUtils(app.Form); }
+            finally { Ui.Settings(before); }
         }
 
         [Fact]
@@ -68,6 +81,12 @@ namespace IBosa.Tests
             Pass();
             Assert.Single(app.Smtp.MailsWith(tag));
             Assert.Equal(0, Pending());
+
+            // A recipient that is no address fails the send as well: the message is kept and the pass ends.
+            MiscUtils bad = With("Mail.Msg.To", "desk");
+            bad.AddErrorMessage(0, 2103, new EventInfo(EvntType.Error, "Market data farm connection is broken " + tag + " again"));
+            Assert.True(Task.Run(() => Ui.Call(bad, "doError")).Wait(TimeSpan.FromSeconds(10)), "the pass did not end");
+            Assert.Equal(1, Pending(bad));
         }
 
         [Fact]
@@ -82,6 +101,17 @@ namespace IBosa.Tests
             utils.NewConnectivityMessage(new EventInfo(EvntType.Disconnected, "Broker is NOT ready to trade !"));
             Ui.Call(utils, "doConn");
             Ui.Call(utils, "doConn");
+            Assert.Single(app.Smtp.MailsWith(tag + " Connection lost"));
+
+            // Without a host or with a recipient that is no address nothing is sent, and a wait that is no number
+            // falls back to a minute; none of them stops the check.
+            foreach (MiscUtils other in new[] { With("Mail.Smtp.Host", null, "Mail.Msg.SubjectPrefix", tag + " "),
+                With("Mail.Msg.To", "desk", "Mail.Msg.SubjectPrefix", tag + " "),
+                With("LostConnection.SendMailAfter.Minutes", "one", "Mail.Msg.SubjectPrefix", tag + " ") })
+            {
+                other.NewConnectivityMessage(new EventInfo(EvntType.Disconnected, "Broker is NOT ready to trade !"));
+                Ui.Call(other, "doConn");
+            }
             Assert.Single(app.Smtp.MailsWith(tag + " Connection lost"));
         }
     }

@@ -121,7 +121,10 @@ namespace IBosa.Tests
             app.StandIn.Command("error " + o.OrderID + " 399 Order message: warning");
             app.StandIn.Command("error " + o.OrderID + " 201 Order rejected - reason: test");
             app.StandIn.Command("error 0 2104 Market data farm connection is OK:usfarm");
+            // A status that is no OrderStatus lands on its order as an error too.
+            app.StandIn.Command("status " + o.OrderID + " Inactive");
             Ui.Until(() => Ui.Run(() => o.Events.Count(e => e.EventMessage.Contains("Order rejected")) == 1));
+            Ui.Until(() => Ui.Run(() => o.Events.Any(e => e.EventType == EvntType.Error && e.EventMessage == "Received unknown status: 'Inactive'")));
             Ui.Until(() => app.Messages("allMessages").Any(m => m.EventMessage.Contains("usfarm")));
 
             Assert.Equal(EvntType.Message, Ui.Run(() => o.Events.First(e => e.EventMessage == "Order Canceled - reason:").EventType));

@@ -59,6 +59,13 @@ namespace IBosa.Tests
             o.applyModify();
             Assert.Equal(IBosa.OrderType.BuyLimit, o.Type);
             Assert.Equal(200, o.Amount);
+
+            // Building the modified order of a filled market order leaves its average fill price.
+            OrderInfo market = Working(2, IBosa.OrderType.BuyMarket, 300, 0);
+            market.doFill(100, 10, "e1");
+            market.prepareModify(300, 0, IBosa.OrderType.BuyMarket);
+            market.getModifiedOrder();
+            Assert.Equal(10, market.Price);
         }
 
         [Fact]

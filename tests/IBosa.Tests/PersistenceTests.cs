@@ -57,6 +57,13 @@ namespace IBosa.Tests
             Assert.False(a.doFill(100, 12.4, "e1"));
             Assert.Null(loaded.getInfoByGenRefID(12).Account);
             Assert.Equal(-1, loaded.getInfoByGenRefID(12).OrderID);
+
+            // A reset item, and a cleared list filled again, keep the lookups in step.
+            loaded.ResetItem(0);
+            loaded.Clear();
+            loaded.Add(a);
+            Assert.Same(a, loaded.getInfoByIBid(6));
+            Assert.Same(a, loaded.getInfoByGenRefID(11));
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -66,6 +68,37 @@ namespace IBosa.Tests
             Assert.DoesNotContain(old, app.Messages("allMessages"));
             Assert.DoesNotContain(old, app.Messages("allConnectivityMessages"));
             Assert.NotEmpty(app.Messages("allConnectivityMessages"));
+        }
+
+        [Fact]
+        public void ClosingWhileItsThreadsWaitOnTheWindowSavesAndEnds()
+        {
+            // The program started once more, with no TWS where it looks.
+            int nowhere = Ui.FreePort();
+            Ui.Settings("TWS.port", nowhere);
+            MainForm second;
+            try
+            {
+                second = Ui.Run(() => { MainForm f = new MainForm(); f.Show(); return f; });
+                Ui.Until(() => Ui.Field<BindingList<EventInfo>>(second, "allConnectivityMessages").Any(m => m.EventMessage.Contains(":" + nowhere + "]")));
+            }
+            finally
+            {
+                Ui.Settings("TWS.port", app.Port);
+            }
+
+            File.Delete("allOrders.szd");
+            Ui.Run(() =>
+            {
+                // An order change, then the window busy for longer than the save loop sleeps, so that loop waits on it.
+                Ui.Field<OrdersList>(second, "allOrders").Add(new OrderInfo(2301, OrderType.BuyLimit));
+                Thread.Sleep(1500);
+                second.Close();
+                return 0;
+            });
+
+            Assert.False(Ui.Field<Thread>(second, "saveOrdersThread").IsAlive);
+            Assert.Contains(OrdersList.LoadFromFile("allOrders.szd"), o => o.GenRefID == 2301);
         }
     }
 }
