@@ -260,7 +260,8 @@ namespace IBosa
                         {
                             // Orders still in New status after the resync are sent to the broker.
                             // isGenRefIDExist is checked against the same list that is being
-                            // iterated.
+                            // iterated, so none is queued here again: each is already in the
+                            // adapter's queue and goes out from there.
                             if (iOrder.Status == OrderStatus.New && allOrders.isGenRefIDExist(iOrder.GenRefID)==false)
                             {
                                 //we are have new order that not yet transmited

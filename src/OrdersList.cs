@@ -226,8 +226,10 @@ namespace IBosa
 				foreach (OrderInfo o in Items)
 				{
 					// Only orders still flagged and not already in NA, Canceled or Filled are
-					// forced to Canceled.
+					// forced to Canceled. A New order was never sent, so no status is awaited for
+					// it; it stays New and goes out from the adapter's queue.
 					if (o.Unsynchronized &&
+					    o.Status != OrderStatus.New &&
 					    o.Status != OrderStatus.NA &&
 					    o.Status != OrderStatus.Canceled &&           
 					    o.Status != OrderStatus.Filled)

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using Xunit;
 
 namespace IBosa.Tests
@@ -23,9 +24,12 @@ namespace IBosa.Tests
             utils = new MiscUtils(app.Form);
         }
 
-        private void Pass()
+        /// <summary>One doError pass, as the MiscUtils thread runs it; fails, rather than hangs, when it does not end.</summary>
+        private void Pass(MiscUtils of = null)
         {
-            Ui.Call(utils, "doError");
+            Thread pass = new Thread(() => Ui.Call(of ?? utils, "doError")) { IsBackground = true };
+            pass.Start();
+            Assert.True(pass.Join(TimeSpan.FromSeconds(10)), "the pass did not end");
         }
 
         private int Pending(MiscUtils of = null)
@@ -60,6 +64,16 @@ namespace IBosa.Tests
             Assert.Equal(0, Pending());
             Pass();
             Assert.Equal(3, app.Smtp.MailsWith(tag).Length);
+
+            // Without filter.config nothing matches, and the pass drops the message and ends.
+            File.Move("filter.config", "filter.config.aside");
+            MiscUtils unfiltered;
+            try { unfiltered = new MiscUtils(app.Form); }
+            finally { File.Move("filter.config.aside", "filter.config"); }
+            unfiltered.AddErrorMessage(0, 1100, new EventInfo(EvntType.Message, "Connectivity between IB and TWS has been lost " + tag));
+            Pass(unfiltered);
+            Assert.Equal(0, Pending(unfiltered));
+            Assert.Equal(3, app.Smtp.MailsWith(tag).Length);
         }
 
         [Fact]
@@ -85,7 +99,7 @@ namespace IBosa.Tests
             // A recipient that is no address fails the send as well: the message is kept and the pass ends.
             MiscUtils bad = With("Mail.Msg.To", "desk");
             bad.AddErrorMessage(0, 2103, new EventInfo(EvntType.Error, "Market data farm connection is broken " + tag + " again"));
-            Assert.True(Task.Run(() => Ui.Call(bad, "doError")).Wait(TimeSpan.FromSeconds(10)), "the pass did not end");
+            Pass(bad);
             Assert.Equal(1, Pending(bad));
         }
 

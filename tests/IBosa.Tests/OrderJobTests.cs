@@ -151,10 +151,16 @@ namespace IBosa.Tests
         {
             OrderInfo o = Place(2007);
             int ready = app.Messages("allConnectivityMessages").Count(m => m.EventMessage == "Broker is ready to trade !");
+            int lost = app.Messages("allConnectivityMessages").Count(m => m.EventType == EvntType.Disconnected);
             app.StandIn.Stop();
+            // An order that comes while TWS is away is sent once the resync is done.
+            Ui.Until(() => app.Messages("allConnectivityMessages").Count(m => m.EventType == EvntType.Disconnected) == lost + 1);
+            Ui.Drop(app.Folder, "2017.xml", Ui.Orders(Ui.Order(2017)));
+            Ui.Until(() => app.Order(2017) != null);
             app.StartStandIn(100);
             Ui.Until(() => app.Messages("allConnectivityMessages").Count(m => m.EventMessage == "Broker is ready to trade !") == ready + 1);
             Ui.Until(() => o.Status == OrderStatus.Canceled);
+            Assert.True(app.Submitted(2017).OrderID >= 100);
 
             Assert.Contains(app.Messages("allConnectivityMessages"), m => m.EventType == EvntType.Disconnected);
             Assert.Contains("Order is with unknown status, most probably is to be Canceled", Events(o));

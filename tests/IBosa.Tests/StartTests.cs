@@ -91,14 +91,14 @@ namespace IBosa.Tests
             Ui.Run(() =>
             {
                 // An order change, then the window busy for longer than the save loop sleeps, so that loop waits on it.
-                Ui.Field<OrdersList>(second, "allOrders").Add(new OrderInfo(2301, OrderType.BuyLimit));
+                Ui.Field<OrdersList>(second, "allOrders").Add(new OrderInfo(2203, OrderType.BuyLimit));
                 Thread.Sleep(1500);
                 second.Close();
                 return 0;
             });
 
             Assert.False(Ui.Field<Thread>(second, "saveOrdersThread").IsAlive);
-            Assert.Contains(OrdersList.LoadFromFile("allOrders.szd"), o => o.GenRefID == 2301);
+            Assert.Contains(OrdersList.LoadFromFile("allOrders.szd"), o => o.GenRefID == 2203);
         }
     }
 }
