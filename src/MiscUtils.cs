@@ -121,7 +121,7 @@ namespace IBosa
         {
             lock (inputBuffer)
             {
-                inputBuffer.Add(new ErrorMessage(ibId, ErrorCode, eventInfo.EventTime, (string)eventInfo.EventMessage.Clone()));
+                inputBuffer.Add(new ErrorMessage(ibId, ErrorCode, eventInfo.EventTime, eventInfo.EventMessage));
             }
         }
 
@@ -149,7 +149,7 @@ namespace IBosa
             int i = 0;
             while (localBuffer.Count > 0 && i < localBuffer.Count)
             {
-                ErrorMessage p = (ErrorMessage)localBuffer[i];
+                ErrorMessage p = localBuffer[i];
 
                 // A message whose last failed send is less than msg_try_after minutes old is
                 // skipped on this pass.

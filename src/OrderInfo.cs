@@ -906,8 +906,8 @@ namespace IBosa
 		/// </summary>
 		private void SetOrderPrice(ref Order ord, OrderType ordType, double price)
 		{
-			ord.LimitPrice = new decimal(0);
-			ord.AuxPrice = new decimal(0);
+			ord.LimitPrice = 0m;
+			ord.AuxPrice = 0m;
 			switch (ordType)
 			{
 				case OrderType.BuyStop:
@@ -1012,7 +1012,7 @@ namespace IBosa
 						// 150 = 10.10. The old price is read back through GetOrderPrice, so for
 						// market orders it comes from _filled_price and for limit or stop orders
 						// it comes from the stored limit or aux price.
-						double new_average = ((this._sharesFilled * old) + (shares * price)) / (double)(this._sharesFilled + shares);
+						double new_average = ((this._sharesFilled * old) + (shares * price)) / (this._sharesFilled + shares);
 						SetOrderPrice(ref _order, _orderType, new_average);
 					}
 
@@ -1198,12 +1198,11 @@ namespace IBosa
 			{
 				// Notifications are raised outside the lock by all callers except applyModify and
 				// applyReplace, which raise them while holding it.
-				foreach (Delegate d in PropertyChanged.GetInvocationList())
+				foreach (PropertyChangedEventHandler d in PropertyChanged.GetInvocationList())
 				{
-					PropertyChangedEventHandler d0 = (PropertyChangedEventHandler)d;
 					try
 					{
-						d0(this, new PropertyChangedEventArgs(propName));
+						d(this, new PropertyChangedEventArgs(propName));
 					}
 					catch (Exception e)
 					{

@@ -83,8 +83,7 @@ namespace IBosa
         {
             get
             {
-                Krs.Ats.IBNet.TagValue v = collection[index];
-                return v.Tag;
+                return collection[index].Tag;
             }
         }
     }

@@ -14,8 +14,7 @@ namespace IBosa
         {
             if (destType == typeof(string) && value is TagValue)
             {
-                TagValue ml = (TagValue)value;
-                return ml.Value;
+                return ((TagValue)value).Value;
             }
 
             return base.ConvertTo(context, culture, value, destType);
