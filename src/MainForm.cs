@@ -592,7 +592,7 @@ namespace IBosa
         {
             log.Info(@"Received new order command for genRefID=" + order.GenRefID);
 
-            bool bondInfoError = false;
+            bool duplicateGenRefID = false;
             // A duplicate GenRefID is rejected and returns true. The caller only places the order
             // when this returns false.
             if (allOrders.isGenRefIDExist(order.GenRefID) == false)
@@ -603,9 +603,9 @@ namespace IBosa
             else
             {
                 log.Error(String.Format(@"Order with genRefID={0} already exist.", order.GenRefID));
-                bondInfoError = true;
+                duplicateGenRefID = true;
             }
-            return bondInfoError;
+            return duplicateGenRefID;
         }
 
         private void AllOrders_CancelOrder(long genRefID)

@@ -1101,18 +1101,18 @@ namespace IBosa
 					ordersCancelReplacedSet.Add(this._OrderID);
 
 					this.OrderID = -1;
-					Order X = this._order;
+					Order previous = this._order;
 					// A fresh Order is built rather than edited in place. Only account, TIF, ref,
 					// display size, RTH flag and algo settings carry over. Prices, quantity and
 					// order id start over.
 					this._order = new Order();
-					this._order.Account = X.Account;
-					this._order.Tif = X.Tif;
-					this._order.OrderRef = X.OrderRef;
-					this._order.DisplaySize = X.DisplaySize;
-					this._order.OutsideRth = X.OutsideRth;
-					this._order.AlgoStrategy = X.AlgoStrategy;
-					this._order.AlgoParams = X.AlgoParams;
+					this._order.Account = previous.Account;
+					this._order.Tif = previous.Tif;
+					this._order.OrderRef = previous.OrderRef;
+					this._order.DisplaySize = previous.DisplaySize;
+					this._order.OutsideRth = previous.OutsideRth;
+					this._order.AlgoStrategy = previous.AlgoStrategy;
+					this._order.AlgoParams = previous.AlgoParams;
 
 					log.Debug("Modify accepted");
 					this.AddNewEvent(EvntType.Message, "Modify accepted");

@@ -28,7 +28,7 @@ namespace IBosa
 		/// <summary>
 		/// Holds list positions, so any insert or remove that shifts items must rebuild it.
 		/// </summary>
-		private readonly Dictionary<long, int> genRefIDToOrderInfo = new Dictionary<long, int>(100);
+		private readonly Dictionary<long, int> genRefIDToIndex = new Dictionary<long, int>(100);
 		
 		private static readonly string str_header = "GenRefId,SharesFilled,SharesRemaining,OrderStatus,Price";
 
@@ -76,7 +76,7 @@ namespace IBosa
 					IBidToGenRefID.Add(order.OrderID, order.GenRefID);
 				// Add throws on a duplicate GenRefID, which stops the insert before the item
 				// reaches the list.
-				genRefIDToOrderInfo.Add(order.GenRefID, index);
+				genRefIDToIndex.Add(order.GenRefID, index);
 			}
 			base.InsertItem(index, order);
 		}
@@ -90,13 +90,13 @@ namespace IBosa
 				IBidToGenRefID.Remove(o.OrderID);
 				// Items after the removed one shift down by one, so the index map is rebuilt. For
 				// example, removing index 1 of 4 maps items 0, 2 and 3 to 0, 1 and 2.
-				genRefIDToOrderInfo.Clear();
+				genRefIDToIndex.Clear();
 				int i;
 				for (i = 0; i < Items.Count; i++)
 					if (i < index)
-						genRefIDToOrderInfo.Add(Items[i].GenRefID, i);
+						genRefIDToIndex.Add(Items[i].GenRefID, i);
 					else if (i > index)
-						genRefIDToOrderInfo.Add(Items[i].GenRefID, i-1);
+						genRefIDToIndex.Add(Items[i].GenRefID, i-1);
 			}
 			base.RemoveItem(index);
 		}
@@ -109,7 +109,7 @@ namespace IBosa
 			lock (this)
 			{
 				IBidToGenRefID.Clear();
-				genRefIDToOrderInfo.Clear();
+				genRefIDToIndex.Clear();
 			}
 			base.ClearItems();
 		}
@@ -148,7 +148,7 @@ namespace IBosa
 			{
 				try
 				{
-					o = Items[genRefIDToOrderInfo[genRefID]];
+					o = Items[genRefIDToIndex[genRefID]];
 				}
 				catch
 				{
@@ -174,7 +174,7 @@ namespace IBosa
 					id = IBidToGenRefID[ibID];
 					try
 					{
-						o = Items[genRefIDToOrderInfo[id]];
+						o = Items[genRefIDToIndex[id]];
 					}
 					catch
 					{
@@ -195,7 +195,7 @@ namespace IBosa
 
 			lock (this)
 			{
-				res = genRefIDToOrderInfo.ContainsKey(genRefID);
+				res = genRefIDToIndex.ContainsKey(genRefID);
 			}
 			return res;
 		}
@@ -256,7 +256,7 @@ namespace IBosa
 			lock (this)
 			{
 				IBidToGenRefID.Clear();
-				genRefIDToOrderInfo.Clear();
+				genRefIDToIndex.Clear();
 			}
 		}
 
