@@ -210,8 +210,9 @@ namespace IBosa
                         DateTime dt = DateTime.Now;
                         // Messages saved within one clock tick get the same time, so the time is
                         // moved on by a millisecond until the file name is free.
-                        while (File.Exists(_PathToProcessed + "queue_order " + dt.ToString("dd-MMM-yyyy HH-mm-ss fff") + ".xml")) dt = dt.AddMilliseconds(1);
-                        TextWriter writer = new StreamWriter(_PathToProcessed + "queue_order " + dt.ToString("dd-MMM-yyyy HH-mm-ss fff") + ".xml");
+                        string fileName;
+                        while (File.Exists(fileName = _PathToProcessed + "queue_order " + dt.ToString("dd-MMM-yyyy HH-mm-ss fff") + ".xml")) dt = dt.AddMilliseconds(1);
+                        TextWriter writer = new StreamWriter(fileName);
 						writer.Write(xml);
                         writer.Close();
                     }
